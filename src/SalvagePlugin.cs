@@ -74,7 +74,7 @@ namespace MidnightSalvage
     /// </summary>
     public abstract class SalvageCard : CustomCard
     {
-        protected abstract string Ability { get; }
+        protected virtual string Ability => "";
         /// <summary>
         /// The footnote is wrapped in a rich-text size tag, so it renders at 65% of the body size
         /// beneath the ability text.
