@@ -180,9 +180,9 @@ namespace MidnightSalvage
                     string.Equals((c.cardName ?? "").Trim(), name, StringComparison.OrdinalIgnoreCase) &&
                     c.GetComponent<Gun>() && c.GetComponent<Gun>().objectsToSpawn.Length > 0).GetComponent<Gun>().objectsToSpawn)
                 .ToArray();
-            // PatchAll applies every [HarmonyPatch] class in this assembly, which here is
-            // BlockWindowPatch.
-            new Harmony("midnightsalvage.blockwindow").PatchAll(typeof(Effects).Assembly);
+            // PatchCategory applies only the [HarmonyPatch] classes of this category, which here
+            // is BlockWindowPatch; Start applies the uncategorized ones.
+            new Harmony("midnightsalvage.blockwindow").PatchCategory(typeof(Effects).Assembly, "blockwindow");
         }
 
         /// <summary>
@@ -281,6 +281,7 @@ namespace MidnightSalvage
     /// Patches the two Block methods returned by TargetMethods.
     /// </summary>
     [HarmonyPatch]
+    [HarmonyPatchCategory("blockwindow")]
     internal static class BlockWindowPatch
     {
         private static IEnumerable<MethodBase> TargetMethods()

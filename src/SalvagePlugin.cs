@@ -1,8 +1,9 @@
 /*
  * Defines fifteen card types and loads them when the plugin starts. Each card is tagged with a
- * Species flag so later code can tell which Salvage cards a player holds. Start applies every
- * Harmony patch in the assembly, creates a hidden container for artwork, then builds each card
- * with a callback that records its CardInfo in Reef. Each card class sets fixed stat values in
+ * Species flag so later code can tell which Salvage cards a player holds. Start applies the
+ * Harmony patches of Reef.cs, creates a hidden container for artwork, then builds each card
+ * with a callback that records its CardInfo in Reef, and last, after Effects.Init, the nine cards
+ * of CardManifest.cs, which are no species. Each card class sets fixed stat values in
  * SetupCard and leaves OnAddCard empty; conditional volley and block effects are worked out
  * elsewhere from the deck. Card art is loaded from embedded PNG resources on demand and cached
  * under the shared container.
@@ -34,9 +35,10 @@ namespace MidnightSalvage
 
         private void Start()
         {
-            // PatchAll applies every class marked with HarmonyPatch in this assembly, which here
-            // means the volley hook and the primary-block hook in Reef.cs.
-            new Harmony("midnightsalvage.content").PatchAll(typeof(SalvagePlugin).Assembly);
+            // PatchAllUncategorized applies every class marked with HarmonyPatch in this assembly
+            // that has no category, which here means the volley hook and the primary-block hook in
+            // Reef.cs. Effects.Init applies the block-window patch, the one with a category.
+            new Harmony("midnightsalvage.content").PatchAllUncategorized(typeof(SalvagePlugin).Assembly);
             GameObject library = new GameObject("Midnight Salvage artwork");
             library.transform.SetParent(transform, false);
             // Deactivating the container keeps the cached artwork objects hidden while they sit
@@ -64,6 +66,19 @@ namespace MidnightSalvage
             CustomCard.BuildCard<PressureLance>(card => Reef.Register(card, Species.PressureLance));
             CustomCard.BuildCard<Siphon>(card => Reef.Register(card, Species.Siphon));
             CustomCard.BuildCard<CableSpool>(card => Reef.Register(card, Species.CableSpool));
+
+            // Floodgate, Double Hull and Leviathan hand over what Effects.Init makes, so it runs
+            // before they are built.
+            Effects.Init(library.transform);
+            CustomCard.BuildCard<Harpoon>();
+            CustomCard.BuildCard<BilgePump>();
+            CustomCard.BuildCard<Ballast>();
+            CustomCard.BuildCard<Brace>();
+            CustomCard.BuildCard<Broadside>();
+            CustomCard.BuildCard<Floodgate>();
+            CustomCard.BuildCard<DoubleHull>();
+            CustomCard.BuildCard<Deadweight>();
+            CustomCard.BuildCard<Leviathan>();
         }
     }
 

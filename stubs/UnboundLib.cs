@@ -2,7 +2,7 @@
  * Stand-in for UnboundLib, the card library that the plugin depends on: CustomCard and BuildCard
  * only. BuildCard makes the card object with the parts that every card of the game carries, fills
  * its CardInfo from the card's own members, lets SetupCard write its values, then hands the
- * CardInfo to the callback.
+ * CardInfo to the callback, where one is given.
  */
 using System;
 using UnityEngine;
@@ -21,7 +21,7 @@ namespace UnboundLib.Cards
         public abstract void SetupCard(CardInfo cardInfo, Gun gun, ApplyCardStats cardStats, CharacterStatModifiers statModifiers, Block block);
         public abstract void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats);
 
-        public static void BuildCard<T>(Action<CardInfo> callback) where T : CustomCard
+        public static void BuildCard<T>(Action<CardInfo> callback = null) where T : CustomCard
         {
             GameObject card = new GameObject(typeof(T).Name, typeof(CardInfo), typeof(Gun), typeof(ApplyCardStats),
                 typeof(CharacterStatModifiers), typeof(Block), typeof(T));
@@ -34,7 +34,7 @@ namespace UnboundLib.Cards
             info.colorTheme = custom.GetTheme();
             info.cardArt = custom.GetCardArt();
             custom.SetupCard(info, card.GetComponent<Gun>(), card.GetComponent<ApplyCardStats>(), card.GetComponent<CharacterStatModifiers>(), card.GetComponent<Block>());
-            callback(info);
+            callback?.Invoke(info);
         }
     }
 }
