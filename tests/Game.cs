@@ -39,5 +39,11 @@ namespace MidnightSalvage.Tests
             Assert.True(gun.Attack());
             return gun.volleyDamage / gun.damage;
         }
+
+        /// <summary>
+        /// Fires the given number of volleys and returns their factors, to three places.
+        /// </summary>
+        internal static double[] Volleys(Player player, int count) =>
+            Enumerable.Range(0, count).Select(_ => System.Math.Round(Fire(player), 3)).ToArray();
     }
 }

@@ -3,9 +3,12 @@
  * game's own calls.
  */
 using System.Linq;
+using System.Reflection;
 using HarmonyLib;
+using RarityLib.Utils;
 using UnboundLib.Cards;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace MidnightSalvage.Tests
@@ -23,6 +26,53 @@ namespace MidnightSalvage.Tests
                 Assert.Equal(1, patches.Prefixes.Count + patches.Postfixes.Count + patches.Transpilers.Count);
             }
             Assert.Equal(1.25f, Game.Fire(player), 3);
+        }
+
+        [Fact]
+        public void CardFacesCarryTheirTextRarityAndCachedArt()
+        {
+            CardInfo medusa = Game.Card("The Undying Medusa"), harpoon = Game.Card("Harpoon");
+            Assert.Equal("Return once per point. Steal life to rebuild your second health bar.\n" +
+                "<size=65%>BLOOM: 3 different species give +25% volley damage.</size>", medusa.cardDescription);
+            Assert.Equal("Commit to one hard hit. A miss gives your opponent time to move.", harpoon.cardDescription);
+            Assert.Equal(RarityUtils.GetRarity("Legendary"), Game.Card("Leviathan").rarity);
+            Texture2D art = medusa.cardArt.GetComponent<Image>().sprite.texture;
+            Assert.Equal((64, 64, FilterMode.Point), (art.width, art.height, art.filterMode));
+            Assert.False(medusa.cardArt.activeInHierarchy);
+            Assert.NotSame(medusa.cardArt, harpoon.cardArt);
+            MethodInfo getCardArt = typeof(SalvageCard).GetMethod("GetCardArt", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.Same(medusa.cardArt, getCardArt.Invoke(medusa.GetComponent<SalvageCard>(), null));
+        }
+
+        [Fact]
+        public void PickedCardsMultiplyFactorsAndAddCounts()
+        {
+            Player player = Game.Seat("Broadside", "Broadside");
+            Gun gun = player.GetComponent<Gun>();
+            Assert.Equal(7, gun.numberOfProjectiles);
+            Assert.Equal(0.55f * 0.55f, gun.damage, 3);
+            Assert.Equal(1.45f * 1.45f, gun.reloadTime, 3);
+            Assert.Equal(1.1f * 1.1f, player.GetComponent<CharacterStatModifiers>().jump, 3);
+        }
+
+        [Fact]
+        public void VolleyAddsTheBonusesOfTheSpeciesHeld()
+        {
+            Player player = Game.Seat("The Undying Medusa", "The Tide Crown", "Flying Gurnard");
+            Game.Run("jump 1");
+            Assert.Equal(1.25f + 0.65f, Game.Fire(player), 3);
+        }
+
+        [Fact]
+        public void PrimaryBlockHealsRefillsJumpsAndOpensTheSurgeWindow()
+        {
+            Player player = Game.Seat("Crinoid Garden", "Chambered Nautilus", "Piston Shrimp");
+            Game.Run("hit 1 100");
+            for (int i = 0; i < 3; i++) Game.Run("jump 1");
+            Game.Run("block 1");
+            Assert.Equal(45f + 0.2f * 145f, player.data.health, 3);
+            Assert.Equal(3, player.data.currentJumps);
+            Assert.Equal(1.25f + 1.4f, Game.Fire(player), 3);
         }
 
         [Fact]
