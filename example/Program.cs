@@ -36,7 +36,7 @@ namespace MidnightSalvage.Example
         /// <summary>
         /// The length of one frame in seconds.
         /// </summary>
-        public const float Frame = 0.02f;
+        private const float Frame = 0.02f;
         private static List<Player> Players => PlayerManager.instance.players;
 
         /// <summary>
