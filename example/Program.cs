@@ -89,6 +89,7 @@ namespace MidnightSalvage.Example
                 return $"no player {(words.Length < 2 ? "given" : words[1])}; players are 1 to {Players.Count}";
             Player player = Players[index - 1];
             CharacterData data = player.data;
+            Gun gun = player.GetComponent<Gun>();
             string name = "P" + index;
             switch (words[0])
             {
@@ -99,7 +100,6 @@ namespace MidnightSalvage.Example
                     card.GetComponent<ApplyCardStats>().Pick(player);
                     return $"{name} picked {card.cardName}";
                 case "fire":
-                    Gun gun = player.GetComponent<Gun>();
                     if (!gun.Attack()) return $"{name} is reloading";
                     return $"{name} fired {gun.volleyProjectiles} x {Text(gun.volleyDamage)} damage, spawning {Spawns(gun.volleySpawns)}";
                 case "block":
@@ -124,9 +124,8 @@ namespace MidnightSalvage.Example
                     return $"{name} took {Text(damage)} damage{(data.dead ? " and died" : "")}";
                 default:
                     GunAmmo ammo = player.GetComponent<GunAmmo>();
-                    Gun shown = player.GetComponent<Gun>();
                     return $"{name} health {Text(data.health)}/{Text(data.maxHealth)}, jumps {data.currentJumps}/{data.jumps}, " +
-                        $"rounds {ammo.RoundsLeft}/{ammo.maxAmmo}, damage x{Text(shown.damage)}, spawns {Spawns(shown.objectsToSpawn)}, " +
+                        $"rounds {ammo.RoundsLeft}/{ammo.maxAmmo}, damage x{Text(gun.damage)}, spawns {Spawns(gun.objectsToSpawn)}, " +
                         $"block cooldown {Text(data.block.Cooldown())} s, blocking {(data.block.IsBlocking() ? "yes" : "no")}";
             }
         }
